@@ -512,4 +512,11 @@ namespace CleanupCS
             Type = DriverListingType.eUnknown;
         }
     }
+
+    public enum DriverListingType
+    {
+        eUnknown,
+        eDriver,
+        eOrphan
+    }
 }
