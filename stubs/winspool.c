@@ -120,17 +120,18 @@ static const char *environment_name(void)
 int EnumPrinterDriversA(const char *server, const char *environment, DWORD level,
                         unsigned char *buffer, DWORD size, DWORD *needed, DWORD *returned)
 {
-    entry *drivers;
-    int count = read_entries("drivers", &drivers), i;
-    size_t total = count * sizeof(DRIVER_INFO_2A);
     DRIVER_INFO_2A *info = (DRIVER_INFO_2A *)buffer;
-    char *tail = (char *)buffer + total;
+    entry *drivers;
+    int count, i;
+    size_t total;
+    char *tail;
 
     *needed = *returned = 0;
-    if (spooler_stopped()) {
-        free(drivers);
+    if (spooler_stopped())
         return 0;
-    }
+    count = read_entries("drivers", &drivers);
+    total = count * sizeof(DRIVER_INFO_2A);
+    tail = (char *)buffer + total;
     for (i = 0; i < count; ++i)
         total += strlen(drivers[i].name) + strlen(environment_name()) + 2;
     *needed = (DWORD)total;
@@ -153,17 +154,18 @@ int EnumPrinterDriversA(const char *server, const char *environment, DWORD level
 int EnumPrintersA(DWORD flags, const char *name, DWORD level,
                   unsigned char *buffer, DWORD size, DWORD *needed, DWORD *returned)
 {
-    entry *printers;
-    int count = read_entries("printers", &printers), i;
-    size_t total = count * sizeof(PRINTER_INFO_2A);
     PRINTER_INFO_2A *info = (PRINTER_INFO_2A *)buffer;
-    char *tail = (char *)buffer + total;
+    entry *printers;
+    int count, i;
+    size_t total;
+    char *tail;
 
     *needed = *returned = 0;
-    if (spooler_stopped()) {
-        free(printers);
+    if (spooler_stopped())
         return 0;
-    }
+    count = read_entries("printers", &printers);
+    total = count * sizeof(PRINTER_INFO_2A);
+    tail = (char *)buffer + total;
     for (i = 0; i < count; ++i)
         total += strlen(printers[i].name) + strlen(printers[i].text) + 2;
     *needed = (DWORD)total;
@@ -186,13 +188,14 @@ int DeletePrinterDriverA(const char *server, const char *environment, const char
 {
     char path[4096];
     entry *printers;
-    int count = read_entries("printers", &printers), in_use = 0, i;
+    int count, in_use = 0, i;
 
+    if (spooler_stopped())
+        return 0;
+    count = read_entries("printers", &printers);
     for (i = 0; i < count; ++i)
         in_use |= 0 == strcmp(printers[i].text, driver_name);
     free(printers);
-    if (spooler_stopped())
-        return 0;
     state_path(path, sizeof path, "spool-standin/drivers", driver_name);
     if (0 != access(path, F_OK)) {
         errno = ERROR_UNKNOWN_PRINTER_DRIVER;
@@ -214,7 +217,7 @@ int OpenPrinterA(const char *printer_name, void **printer, void *defaults)
     if (spooler_stopped())
         return 0;
     state_path(path, sizeof path, "spool-standin/printers", printer_name);
-    if (NULL == printer_name || 0 != access(path, F_OK)) {
+    if (0 != access(path, F_OK)) {
         errno = ERROR_INVALID_PRINTER_NAME;
         return 0;
     }

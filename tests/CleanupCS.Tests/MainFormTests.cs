@@ -38,6 +38,7 @@ namespace CleanupCS.Tests
                 // The test assembly may run from a shadow copy; the program runs from the build folder.
                 Process start = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "CleanupCS.exe") + "\"") { UseShellExecute = false });
                 Assert.True(start.WaitForExit(60000), "the window did not close by itself");
+                Assert.Equal(0, start.ExitCode);
 
                 Assert.Equal(new[] { "Plain" }, Directory.GetFiles(windows.Root + "/spool-standin/printers").Select(Path.GetFileName));
                 Assert.Equal(new[] { "Generic Text" }, Directory.GetFiles(windows.Root + "/spool-standin/drivers").Select(Path.GetFileName));

@@ -53,14 +53,14 @@ namespace CleanupCS.Tests
             _packages.Add(name);
         }
 
+        /// <summary>
+        /// The keys that Package added and that are still there, sorted.
+        /// </summary>
         public List<string> Packages()
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_packagesPath))
-            {
-                List<string> names = new List<string>(key.GetSubKeyNames());
-                names.Sort(StringComparer.Ordinal);
-                return names;
-            }
+            List<string> names = _packages.FindAll(name => null != Registry.LocalMachine.OpenSubKey(_packagesPath + @"\" + name));
+            names.Sort(StringComparer.Ordinal);
+            return names;
         }
 
         public void Dispose()
