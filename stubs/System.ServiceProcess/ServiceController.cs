@@ -27,7 +27,7 @@ namespace System.ServiceProcess
         public ServiceController(string name)
         {
             _name = name;
-            _statusFile = Path.Combine(Path.Combine(Path.Combine(Environment.GetEnvironmentVariable("windir"), "spool-standin"), "services"), name.ToLowerInvariant());
+            _statusFile = Path.Combine(Environment.GetEnvironmentVariable("windir"), "spool-standin", "services", name.ToLowerInvariant());
         }
 
         /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -36,7 +36,7 @@ namespace CleanupCS.Tests
                 windows.Package("ntprint.inf_amd64", "", "");
 
                 // The test assembly may run from a shadow copy; the program runs from the build folder.
-                Process start = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "CleanupCS.exe") + "\"") { UseShellExecute = false });
+                Process start = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CleanupCS.exe") + "\"") { UseShellExecute = false });
                 Assert.True(start.WaitForExit(60000), "the window did not close by itself");
                 Assert.Equal(0, start.ExitCode);
 
