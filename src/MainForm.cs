@@ -80,6 +80,12 @@ namespace CleanupCS
         /// and however many forms are created.
         /// </summary>
         private static int _spoolerCycleCount = 0;
+
+        /// <summary>
+        /// How long each wait for the spooler to stop or start may take.
+        /// </summary>
+        private static readonly TimeSpan _spoolerTimeout = TimeSpan.FromSeconds(30);
+
         private void DbgOut(string str)
         {
         }
@@ -128,9 +134,9 @@ namespace CleanupCS
                 }
                 finally
                 {
-                    // Waits with no timeout, and also when Stop threw, so Start is not attempted
-                    // while the service is still stopping.
-                    spoolerService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
+                    // Waits also when Stop threw, so Start is not attempted while the service is
+                    // still stopping, unless the wait times out.
+                    WaitForSpooler(spoolerService, System.ServiceProcess.ServiceControllerStatus.Stopped, "stopping the windows spooler");
                 }
 
                 try
@@ -144,13 +150,28 @@ namespace CleanupCS
                 }
                 finally
                 {
-                    // Returns only once the spooler reports Running, so the caller's retry meets a
-                    // live service.
-                    spoolerService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+                    // Returns once the spooler reports Running, so the caller's retry meets a live
+                    // service, or once the wait has timed out.
+                    WaitForSpooler(spoolerService, System.ServiceProcess.ServiceControllerStatus.Running, "starting the windows spooler");
                 }
             }
 
             ++_spoolerCycleCount;
+        }
+
+        /// <summary>
+        /// A spooler that does not reach the status in time is reported, and the caller goes on.
+        /// </summary>
+        private void WaitForSpooler(ServiceController spoolerService, ServiceControllerStatus status, string doing)
+        {
+            try
+            {
+                spoolerService.WaitForStatus(status, _spoolerTimeout);
+            }
+            catch (System.ServiceProcess.TimeoutException timeoutException)
+            {
+                ReportException(timeoutException, doing);
+            }
         }
 
         private void backgroundWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -193,6 +214,9 @@ namespace CleanupCS
                 // The last row gets image 0 like the earlier ones before the form closes.
                 _logListView.Items[_logListView.Items.Count - 1].ImageIndex = 0;
             }
+            // A failure that ended the work early is shown before the form closes.
+            if (null != e.Error)
+                MessageBox.Show(string.Format("Unable to finish removing the drivers.  The reason was:\r\n{0}", e.Error.Message));
             Close();
         }
 
@@ -211,7 +235,10 @@ namespace CleanupCS
 
             // Make sure the spooler is running
             if (System.ServiceProcess.ServiceControllerStatus.Running != spoolerService.Status)
+            {
                 spoolerService.Start();
+                spoolerService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, _spoolerTimeout);
+            }
 
             // Lists to hold files that need cabbed & put into driver store
             List<string> spoolerDirFiles = new List<string>();
@@ -258,8 +285,9 @@ namespace CleanupCS
                 {
                     spoolerService.Start();
                 }
-                catch (Exception)
+                catch (Exception startException)
                 {
+                    MessageBox.Show(string.Format("Unable to start the windows spooler service.  The reason was:\r\n{0}", startException.Message));
                 }
             }
 
@@ -279,8 +307,12 @@ namespace CleanupCS
             {
                 // ServiceController.Stop throws on a service that is already stopped, so it is
                 // called only when the status differs.
+                // The wait lets the spooler release the driver files before they are deleted.
                 if (System.ServiceProcess.ServiceControllerStatus.Stopped != spoolerService.Status)
+                {
                     spoolerService.Stop();
+                    spoolerService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, _spoolerTimeout);
+                }
             }
             catch (Exception e)
             {

@@ -79,6 +79,7 @@ namespace CleanupCS
         {
             get
             {
+                InitAddressWidth();
                 return string.Format(@"{0}\system32\spool\drivers\{1}\3", Win32.WindowsDirectory, 32 == _addressWidth ? "W32X86" : "x64");
             }
         }
@@ -408,6 +409,7 @@ namespace CleanupCS
             catch (Exception e)
             {
                 string message = string.Format("An unknown error occured while attempting to clean unused driver store keys.\r\nReason: {0}", e.Message);
+                worker.ReportProgress(100 * currentThing / numThingsToDo, message);
             }
             finally
             {

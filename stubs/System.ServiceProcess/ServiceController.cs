@@ -1,6 +1,7 @@
 // Stand-in for the Windows Service Control Manager behind System.ServiceProcess.ServiceController.
 // A service's status is the text of <windir>\spool-standin\services\<name in lower case>,
-// "Running" or "Stopped"; with no such file the service does not exist.
+// "Running" or "Stopped"; with no such file the service does not exist. A read-only file is a
+// service that this user may not control: Start and Stop are refused.
 using System;
 using System.IO;
 using System.Threading;
@@ -16,6 +17,13 @@ namespace System.ServiceProcess
         ContinuePending = 5,
         PausePending = 6,
         Paused = 7
+    }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
+        {
+        }
     }
 
     public class ServiceController
@@ -58,16 +66,28 @@ namespace System.ServiceProcess
             Change(ServiceControllerStatus.Running, ServiceControllerStatus.Stopped, "is not started");
         }
 
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        /// <summary>
+        /// Leaves Status at the last status read, as the framework's class does.
+        /// </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
         {
-            while (desiredStatus != Query())
+            DateTime start = DateTime.UtcNow;
+            Refresh();
+            while (desiredStatus != Status)
+            {
+                if (DateTime.UtcNow - start > timeout)
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
                 Thread.Sleep(250);
+                Refresh();
+            }
         }
 
         private void Change(ServiceControllerStatus from, ServiceControllerStatus to, string refusal)
         {
             if (from != Query())
                 throw new InvalidOperationException(string.Format("Service {0} {1}.", _name, refusal));
+            if (FileAttributes.ReadOnly == (File.GetAttributes(_statusFile) & FileAttributes.ReadOnly))
+                throw new InvalidOperationException(string.Format("Cannot open {0} service on computer '.'.", _name));
             File.WriteAllText(_statusFile, to.ToString());
         }
 

@@ -89,6 +89,37 @@ namespace CleanupCS.Tests
             }
         }
 
+        [Fact]
+        public void SpoolerThatCannotBeStoppedDoesNotHoldUpTheRetry()
+        {
+            using (StandInWindows windows = new StandInWindows())
+            {
+                windows.Write("spool-standin/printers/Unlisted", Driver);
+                windows.Write("spool-standin/drivers/" + Driver, "");
+                File.SetAttributes(windows.Write("spool-standin/services/spooler", "Running"), FileAttributes.ReadOnly);
+
+                List<string> log = Run(new List<NorvatroPrinterInfo>(), Driver);
+
+                Assert.Contains("2nd attempt to uninstall " + Driver + " failed", log);
+            }
+        }
+
+        [Fact]
+        public void FailureThatEndsTheWorkIsShownBeforeTheWindowCloses()
+        {
+            using (StandInWindows windows = new StandInWindows())
+            {
+                windows.Write("spool-standin/printers/Front Desk", Driver);
+                windows.Write("spool-standin/drivers/" + Driver, "");
+                File.SetAttributes(windows.Write("spool-standin/services/spooler", "Stopped"), FileAttributes.ReadOnly);
+
+                List<string> log = Run(new List<NorvatroPrinterInfo> { new NorvatroPrinterInfo("Front Desk", Driver, "3") }, Driver);
+
+                Assert.Contains(log, message => message.StartsWith("Unable to finish removing the drivers."));
+                Assert.True(windows.Has("spool-standin/printers/Front Desk"));
+            }
+        }
+
         /// <summary>
         /// Mono's Windows Forms posts the worker's events to the first thread that made a control,
         /// so every window of the tests runs on this one thread.
@@ -110,8 +141,9 @@ namespace CleanupCS.Tests
         }
 
         /// <summary>
-        /// Runs the window until it closes itself and returns its log's messages. The spooler
-        /// cycle count is reset so each test may cycle the spooler once.
+        /// Runs the window until it closes itself and returns its log's messages, and the text of
+        /// each message box, which is answered. The spooler cycle count is reset so each test may
+        /// cycle the spooler once.
         /// </summary>
         private static List<string> Run(List<NorvatroPrinterInfo> printers, string driverName, params string[] oemInfFiles)
         {
@@ -127,7 +159,19 @@ namespace CleanupCS.Tests
                     foreach (ListViewItem item in ((ListView)form.Controls["_logListView"]).Items)
                         log.Add(item.SubItems[1].Text);
                 };
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
+                answer.Tick += delegate
+                {
+                    // Mono's message box keeps its text in this field.
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
+                    {
+                        log.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                        box.Close();
+                    }
+                };
+                answer.Start();
                 Application.Run(form);
+                answer.Dispose();
                 closed.Set();
             });
             Assert.True(closed.WaitOne(60000), "the window did not close by itself");

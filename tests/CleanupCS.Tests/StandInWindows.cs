@@ -9,8 +9,8 @@ using Xunit;
 namespace CleanupCS.Tests
 {
     /// <summary>
-    /// A stand-in Windows folder that windir names while a test runs, with the spooler running,
-    /// and the driver-package keys the test adds; all of it goes on Dispose.
+    /// A stand-in Windows folder that windir names while a test runs, with the spooler running and
+    /// its driver directory, and the driver-package keys the test adds; all of it goes on Dispose.
     /// </summary>
     public class StandInWindows : IDisposable
     {
@@ -23,6 +23,7 @@ namespace CleanupCS.Tests
         {
             Environment.SetEnvironmentVariable("windir", Root);
             Write("spool-standin/services/spooler", "Running");
+            Directory.CreateDirectory(Path.Combine(Root, SpoolerDir, "3"));
         }
 
         public string Write(string relativePath, string text)
