@@ -259,7 +259,7 @@ namespace CleanupCS
 
             // Delete the listed printers using MS API calls
             UninstallPrinters(ref lastError, norvatroPrinterInfoList, ref currentThing, ref numThingsToDo);
-            UninstallPrinterDirvers(ref lastError, norvatroDriverInfoList, ref currentThing, ref numThingsToDo);
+            UninstallPrinterDrivers(ref lastError, norvatroDriverInfoList, ref currentThing, ref numThingsToDo);
             UninstallOEMInfFiles(ref lastError, ref currentThing, ref numThingsToDo);
 
             // Get a list of installled Norvatro bases drivers because they aren't removed above (looks like a Microsoft bug)
@@ -399,7 +399,7 @@ namespace CleanupCS
             }
         }
 
-        private void UninstallPrinterDirvers(ref int lastError, List<DRIVER_INFO_2> norvatroDriverInfoList, ref int currentThing, ref int numThingsToDo)
+        private void UninstallPrinterDrivers(ref int lastError, List<DRIVER_INFO_2> norvatroDriverInfoList, ref int currentThing, ref int numThingsToDo)
         {
             foreach (DRIVER_INFO_2 di in norvatroDriverInfoList)
             {
