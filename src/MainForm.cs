@@ -477,8 +477,8 @@ namespace CleanupCS
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this._backgroundWorker = new System.ComponentModel.BackgroundWorker();
             this._logListView = new System.Windows.Forms.ListView();
-            this._dateTimeColumnHeader = (new System.Windows.Forms.ColumnHeader());
-            this._messageColumnHeader = (new System.Windows.Forms.ColumnHeader());
+            this._dateTimeColumnHeader = new System.Windows.Forms.ColumnHeader();
+            this._messageColumnHeader = new System.Windows.Forms.ColumnHeader();
             this._imageList = new System.Windows.Forms.ImageList(this.components);
             this._statusLogLabel = new System.Windows.Forms.Label();
             this.SuspendLayout();
